@@ -27,16 +27,21 @@ namespace DorbeLio.Tests
         }
 
         [Fact]
-        public void SecretIsSavedOnlyInEncryptedForm() => KeepingSettingsFile(() =>
+        public void SetSecretSavesItOnlyInEncryptedForm() => KeepingSettingsFile(() =>
         {
-            var import = TestSupport.NewImport("NPG", "script", "s3cret-value");
-            ImportSettingsHandler.SaveSettings([import]);
+            ImportSettingsHandler.SaveSettings([TestSupport.NewImport("NPG", "script", "")]);
+
+            typeof(Worker).Assembly.EntryPoint!.Invoke(null, [new[] { "set-secret", "Balances", "s3cret-value" }]);
 
             string json = File.ReadAllText(SettingsPath);
             Assert.DoesNotContain("s3cret-value", json);
             var stored = JsonNode.Parse(json)![0]!["APISettings"]!;
-            Assert.Equal(import.APISettings.EncryptedClientSecret, (string?)stored["EncryptedClientSecret"]);
+            Assert.NotEmpty((string)stored["EncryptedClientSecret"]!);
             Assert.Equal("s3cret-value", Assert.Single(ImportSettingsHandler.LoadSettings()).APISettings.ClientSecret);
+
+            // An unknown import name changes nothing
+            typeof(Worker).Assembly.EntryPoint!.Invoke(null, [new[] { "set-secret", "Nope", "x" }]);
+            Assert.Equal(json, File.ReadAllText(SettingsPath));
 
             // A secret this machine did not encrypt fails the load
             stored["EncryptedClientSecret"] = Convert.ToBase64String(new byte[40]);
