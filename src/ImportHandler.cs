@@ -17,6 +17,13 @@ namespace DorbeLio
                     import.LastRun = DateTime.Now;
                     new ImportSQLOrAPI().Execute(logger, import);
                 }
+                else if (import.ImportType == ImportSettings.ImportType.File
+                    && import.FileSettings.Enable
+                    && DateTime.Now >= import.LastRun.AddMinutes(import.FileSettings.UpdateFrequency))
+                {
+                    import.LastRun = DateTime.Now;
+                    new ImportFile().Execute(logger, import);
+                }
             }
         }
     }

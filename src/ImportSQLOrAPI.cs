@@ -160,7 +160,7 @@ namespace DorbeLio
             logger.LogInformation("End import process {import.Name}", importSetting.Name);
         }
 
-        private static string GetImportEngineErrorMessage(ImportResult importResult)
+        internal static string GetImportEngineErrorMessage(ImportResult importResult)
         {
             StringBuilder sb = new();
 
