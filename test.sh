@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 if ! command -v pg_lsclusters >/dev/null; then
-  apt-get update && apt-get install -y postgresql
+  apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
 read -r version cluster _ < <(pg_lsclusters -h | head -n 1)
 pg_started=
