@@ -12,7 +12,7 @@ namespace DorbeLio
         public void Execute(ILogger<Worker> logger, ImportSettings.Import importSetting)
         {
             // Exclude service within the excluded hours
-            if (SQLAndAPIHandler.IsServiceIsWithinExcludedTimeSpan(importSetting))
+            if (SQLAndAPIHandler.IsServiceWithinExcludedTimeSpan(importSetting))
             {
                 return;
             }

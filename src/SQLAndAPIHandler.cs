@@ -9,7 +9,7 @@ namespace DorbeLio
         /// Hour window [from, to); e.g. 22 to 6 wraps past midnight, so it matches 23:30 and 05:59
         /// but not 06:00.
         /// </summary>
-        public static bool IsServiceIsWithinExcludedTimeSpan(ImportSettings.Import importSetting)
+        public static bool IsServiceWithinExcludedTimeSpan(ImportSettings.Import importSetting)
         {
             if (importSetting.Settings.ExcludeServiceFrom == importSetting.Settings.ExcludeServiceTo)
             {

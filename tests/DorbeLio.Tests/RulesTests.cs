@@ -23,10 +23,10 @@ namespace DorbeLio.Tests
                 settings.ExcludeServiceTo = (ImportSettings.HourOption)((to + 24) % 24);
             });
 
-            Assert.True(SQLAndAPIHandler.IsServiceIsWithinExcludedTimeSpan(Window(hour, hour + 1)));
-            Assert.False(SQLAndAPIHandler.IsServiceIsWithinExcludedTimeSpan(Window(hour + 1, hour)));
-            Assert.True(SQLAndAPIHandler.IsServiceIsWithinExcludedTimeSpan(Window(hour, hour - 1)));
-            Assert.False(SQLAndAPIHandler.IsServiceIsWithinExcludedTimeSpan(Window(hour, hour)));
+            Assert.True(SQLAndAPIHandler.IsServiceWithinExcludedTimeSpan(Window(hour, hour + 1)));
+            Assert.False(SQLAndAPIHandler.IsServiceWithinExcludedTimeSpan(Window(hour + 1, hour)));
+            Assert.True(SQLAndAPIHandler.IsServiceWithinExcludedTimeSpan(Window(hour, hour - 1)));
+            Assert.False(SQLAndAPIHandler.IsServiceWithinExcludedTimeSpan(Window(hour, hour)));
         }
 
         [Fact]
