@@ -33,7 +33,7 @@ namespace DorbeLio
             }                      
 
             List<string> periods = SQLAndAPIHandler.GetList(importSetting);
-            List<string> entitites = importSetting.Settings.Entities.ToList();
+            List<string> entities = importSetting.Settings.Entities.ToList();
 
             if (periods.Count == 0)
             {
@@ -51,9 +51,9 @@ namespace DorbeLio
                 
                 // With entities, the script runs once per entity-period pair; e.g. 2 entities and
                 // 3 periods give 6 runs.
-                if (entitites.Count > 0)
+                if (entities.Count > 0)
                 {
-                    foreach (var entity in entitites)
+                    foreach (var entity in entities)
                     {
                         foreach (var period in periods)
                         {
